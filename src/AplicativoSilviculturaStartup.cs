@@ -5,7 +5,6 @@ using Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicativos
 using Solribex.Maquina.Apresentacao.ModeloApresentacao.GerenciarAplicativo.Aplicativos;
 using Solribex.Presentation.View;
 using Solribex.Presentation.View.UseCase;
-using Solribex.Presentation.View.Utils;
 
 using Solribex.Mathematics.Model.GeoMapping;
 

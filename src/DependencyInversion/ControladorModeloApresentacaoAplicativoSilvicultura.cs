@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Solribex.Framework.Infraestrutura.DependencyInversion;
 using Solribex.Infraestrutura.Dependency;
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicativos.InicializacaoDados;

@@ -15,6 +15,7 @@ public class ModeloApresentacaoConfiguracaoOpcaoIrrigacaoBlocoDeValvulas : Prese
     public ModeloApresentacaoConfiguracaoOpcaoIrrigacaoBlocoDeValvulas(ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas modeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas)
     {
         ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas = modeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas;
+        ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.PropertyChanged += OnModeloApresentacaoControladorPropriedadeAlterada;
     }
 
     public ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas

@@ -6,10 +6,6 @@ using System.Security.Cryptography;
 using System.Windows.Input;
 using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
 using Solribex.Framework.Aplicacao.Messaging;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloApontamento.ApontamentoTelemetriaIntermitente;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloApontamento.ApontamentoTelemetriaPontual;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloApontamento.ApontamentoTelemetriaPontual.Eventos;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloApontamento.ApontamentoTelemetriaPontual.Servicos;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos.Dados;
@@ -26,15 +22,9 @@ using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloPosicao.SensoresDig
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.ModuloPosicao;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos;
-using Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos.Comandos;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos.Consultas;
-using Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos.Consultas.Dados;
-using Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos.Consultas.Eventos;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos.Dados;
-using Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos.Eventos;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.TrabalhosPorAplicacao.Comandos;
-using Solribex.Maquina.Mensagens.ModuloCapacidade.TrabalhosPorAplicacao.Dados;
-using Solribex.Maquina.Mensagens.ModuloCapacidade.TrabalhosPorAplicacao.Eventos;
 using Solribex.Mathematics.Model.Drawing;
 using Solribex.Mathematics.Model.GeoMapping;
 using Solribex.Mathematics.Model.Geographic;
@@ -374,6 +364,17 @@ public class ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas : PresentationM
     {
         // The application model is put into navigation mode whenever this screen starts running.
         ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.SetNavigationMode(true);
+        // Each section configuration is mirrored into StatusDasSecoes at its own index; the handler
+        // kept under the same key is removed first, so a restart does not subscribe it twice.
+        StatusDasSecoes.Clear();
+        for (var index = 0; index < ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.StatusDasSessoes.Count; index++)
+        {
+            var configuracaoSecao = ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.StatusDasSessoes[index];
+            if (eventPropertyHandlerDictionary.TryGetValue(index.ToString(), out var handlerAnterior))
+                configuracaoSecao.PropertyChanged -= handlerAnterior;
+            StatusDasSecoes.Add(configuracaoSecao.Status);
+            configuracaoSecao.PropertyChanged += ConfiguracaoSecao_PropertyTrocada(index, index.ToString());
+        }
         return Task.CompletedTask;
     }
 

@@ -7,6 +7,7 @@ using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicac
 using Solribex.Maquina.Controladores.ModeloAplicacao;
 using Solribex.Maquina.Controladores.Silvicultura.ModeloAplicacao;
 using Solribex.Mathematics.Model.Dimensions;
+using Length = Solribex.Mathematics.Model.Dimensions.Length;
 using Solribex.Presentation.View;
 using Solribex.Presentation.View.UseCase;
 
@@ -26,6 +27,7 @@ public partial class ModeloApresentacaoConfiguracaoOpcaoMarcadorDeCovas : Presen
         this.bus = bus;
         this.messageDialog = messageDialog;
         ModeloAplicacaoControladorSilviculturaMarcadorDeCovas = modeloAplicacaoControladorSilviculturaMarcadorDeCovas;
+        ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.PropertyChanged += OnModeloApresentacaoControladorPropriedadeAlterada;
         ComandoSalvar = new SynchronizedCommand(FuncaoSalvar, SynchronizationBehavior.Ignore, true);
     }
 
@@ -60,8 +62,7 @@ public partial class ModeloApresentacaoConfiguracaoOpcaoMarcadorDeCovas : Presen
     protected override Task OnRunFinishing() => Task.CompletedTask;
 
     /// <summary>
-    /// The handler is not subscribed in this class; the values stay at their defaults until it is
-    /// wired to the controller's change notifications.
+    /// Subscribed in the constructor to the app model's change notifications.
     /// </summary>
     private void OnModeloApresentacaoControladorPropriedadeAlterada(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {

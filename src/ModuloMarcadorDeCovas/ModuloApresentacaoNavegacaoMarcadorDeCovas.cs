@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Solribex;
 using Solribex.Framework.Aplicacao.Messaging;
-using Solribex.Framework.Infraestrutura.Utils;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Controladores.Silvicultura.ModeloAplicacao;

@@ -13,7 +13,7 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
     public partial class ModeloApresentacaoConfiguracaoIrrigacaoBlocoDeValvulas: PresentationModelBase<Void, Void>
     {
         /// <summary>
-        /// The bus is stored here and is read nowhere else in this class as shown.
+        /// The bus is read by FuncaoSalvar, which stores the offset.
         /// </summary>
         private readonly Bus bus;
         private readonly MessageDialog messageDialog;
@@ -30,6 +30,7 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
             this.bus = bus;
             this.messageDialog = messageDialog;
             ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas = modeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas;
+            ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.PropertyChanged += OnModeloApresentacaoControladorPropriedadeAlterada;
             // The command runs FuncaoSalvar under SynchronizationBehavior.Render.
             ComandoSalvar = new SynchronizedCommand(FuncaoSalvar, SynchronizationBehavior.Render);
         }

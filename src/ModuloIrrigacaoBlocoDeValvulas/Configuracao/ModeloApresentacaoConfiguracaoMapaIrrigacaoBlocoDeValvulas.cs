@@ -71,6 +71,8 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
         public void SetMonitorDispositivos(MonitorDispositivos monitorDispositivos)
         {
             MonitorDispositivos = monitorDispositivos;
+            MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlteradaOnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
+            MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged += OnDispositivosTrabalhandoPorAplicacao_ColecaoAlteradaOnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
         }
         protected override Task OnRunStarting(Void input)
         {

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Solribex.Framework.Aplicacao;
-using Solribex.Framework.Aplicacao.Exceptions;
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Controladores.Silvicultura.ModeloAplicacao;

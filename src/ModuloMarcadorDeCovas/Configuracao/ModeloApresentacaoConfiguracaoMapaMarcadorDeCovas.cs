@@ -9,8 +9,6 @@ using Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabal
 using Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
 using Maquina.Controladores.ModeloAplicacao;
 using Maquina.Controladores.Silvicultura.ModeloAplicacao;
-using Maquina.Embarcado.Componentes.Mensagens.TelemetriasExtendidas;
-using Maquina.Embarcado.Componentes.Mensagens.TelemetriasPonto;
 using Presentation.View.UseCase;
 
 public class ModeloApresentacaoConfiguracaoMapaMarcadorDeCovas : PresentationModelBase<Void, Void>
@@ -72,6 +70,8 @@ public class ModeloApresentacaoConfiguracaoMapaMarcadorDeCovas : PresentationMod
         MonitorDispositivos = monitorDispositivos;
         if (MonitorDispositivos == null)
             return;
+        MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
+        MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged += OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
     }
 
     protected override Task OnRunStarting(Void input)

@@ -10,11 +10,9 @@ using Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
 using Maquina.Controladores.Mensagens.ModuloControlador.DispositivosControlando;
 using Maquina.Controladores.ModeloAplicacao;
 using Maquina.Controladores.Silvicultura.ModeloAplicacao;
-using Maquina.Embarcado.Microcontroladores.Mensagens.ModuloMicrocontroladorDisplayBase;
 using Maquina.Mensagens.ModuloControlador.DispositivosControlando;
 using Presentation.View;
 using Presentation.View.UseCase;
-using IEvent = Solribex.Infraestrutura.Message.Core.IEvent;
 
 public class ModeloApresentacaoConfiguracaoMarcadorDeCovas : PresentationModelBase<Void, Void>
 {
@@ -26,6 +24,7 @@ public class ModeloApresentacaoConfiguracaoMarcadorDeCovas : PresentationModelBa
         this.bus = bus;
         this.messageDialog = messageDialog;
         ModeloAplicacaoControladorSilviculturaMarcadorDeCovas = modeloAplicacaoControladorSilviculturaMarcadorDeCovas;
+        ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.PropertyChanged += OnModeloApresentacaoControladorPropriedadeAlterada;
         this.ComandoSalvar = new SynchronizedCommand(this.FuncaoSalvar, SynchronizationBehavior.Discard, true);
     }
 

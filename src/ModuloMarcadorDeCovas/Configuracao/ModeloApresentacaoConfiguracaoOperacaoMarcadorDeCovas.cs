@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using Maquina.Controladores.ModeloAplicacao;
 using Maquina.Controladores.Silvicultura.ModeloAplicacao;
-using Maquina.Embarcado.Componentes.Mensagens.ModuloInformacaoGps;
 using Maquina.Mensagens.ModuloOperacao.SessoesDeTrabalho.Dados;
 using Presentation.View.UseCase;
 
@@ -14,6 +13,7 @@ public class ModeloApresentacaoConfiguracaoOperacaoMarcadorDeCovas : Presentatio
     ModeloAplicacaoControladorSilviculturaMarcadorDeCovas modeloAplicacaoControladorSilviculturaMarcadorDeCovas)
     {
         ModeloAplicacaoControladorSilviculturaMarcadorDeCovas = modeloAplicacaoControladorSilviculturaMarcadorDeCovas;
+        ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.PropertyChanged += EventoInformacaoGpsOnPropertyChanged;
     }
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]

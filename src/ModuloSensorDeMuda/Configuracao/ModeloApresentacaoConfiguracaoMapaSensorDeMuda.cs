@@ -73,6 +73,8 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
             MonitorDispositivos = monitorDispositivos;
             if (MonitorDispositivos != null)
             {
+                MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
+                MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged += OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
             }
         }
 

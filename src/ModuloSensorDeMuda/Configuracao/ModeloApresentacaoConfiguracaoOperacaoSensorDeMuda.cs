@@ -21,6 +21,7 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
         public ModeloApresentacaoConfiguracaoOperacaoSensorDeMuda(ModeloAplicacaoControladorSilviculturaSensorDeMuda modeloAplicacaoControladorSilviculturaSensorDeMuda)
         {
             ModeloAplicacaoControladorSilviculturaSensorDeMuda = modeloAplicacaoControladorSilviculturaSensorDeMuda;
+            ModeloAplicacaoControladorSilviculturaSensorDeMuda.PropertyChanged += EventoInformacaoGpsOnPropertyChanged;
         }
 
         public ModeloAplicacaoControladorSilviculturaSensorDeMuda ModeloAplicacaoControladorSilviculturaSensorDeMuda

@@ -6,7 +6,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using Solribex.Framework.Aplicacao.Messaging;
-using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase;
+using TiposAplicacao = Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao;
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Controladores.Silvicultura.ModeloAplicacao;
 using Solribex.Maquina.Controladores.Silvicultura.ModeloAplicacao.Utils;

@@ -35,6 +35,7 @@ public class ModeloApresentacaoConfiguracaoSensorDeMuda : PresentationModelBase<
         this.bus = bus;
         this.messageDialog = messageDialog;
         ModeloAplicacaoControladorSilviculturaSensorDeMuda = modeloAplicacaoControladorSilviculturaSensorDeMuda;
+        ModeloAplicacaoControladorSilviculturaSensorDeMuda.PropertyChanged += OnModeloApresentacaoControladorPropiedadeTrocada;
 
         ComandoSalvar = new SynchronizedCommand(FuncaoSalvar);
     }

@@ -112,6 +112,8 @@ public class ModeloApresentacaoConfiguracaoMapaSensorDeMudaSimulado : Presentati
         // Goes through the private setter so the change notification is raised exactly as for any
         // other assignment.
         MonitorDispositivos = monitorDispositivos;
+        MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
+        MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged += OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
     }
 
     protected override Task OnRunStarting(Void input)

@@ -40,6 +40,7 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
             this.bus = bus;
             this.messageDialog = messageDialog;
             ModeloAplicacaoControladorSilviculturaSensorDeMuda = modeloAplicacaoControladorSilviculturaSensorDeMuda;
+            ModeloAplicacaoControladorSilviculturaSensorDeMuda.PropertyChanged += OnModeloApresentacaoControladorPropriedadeAlterada;
             // Ignore behaviour means a second trigger while a save is still running is dropped
             // rather than queued, so two saves never overlap.
             ComandoSalvar = new SynchronizedCommand(FuncaoSalvar, SynchronizationBehavior.Ignore, true);

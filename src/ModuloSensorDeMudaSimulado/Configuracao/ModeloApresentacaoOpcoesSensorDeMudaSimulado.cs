@@ -1,8 +1,5 @@
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Solribex.Maquina.Controladores.Mensagens.DispositivosControlados.Dados;
-using Solribex.Maquina.Controladores.Mensagens.ServicoControladores;
-using Solribex.Maquina.Controladores.Mensagens.ServicoControladores.DispositivoControlador;
 using Solribex.Maquina.Controladores.Silvicultura.ModeloAplicacao;
 using Solribex.Presentation.View;
 using Solribex.Presentation.View.UseCase;
