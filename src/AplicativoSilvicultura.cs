@@ -17,7 +17,7 @@ public abstract class AplicativoSilvicultura<T0, T1, T2, T3, T4> : PresentationM
     where T3 : PresentationModelBase<SessaoDoDispositivo, Void>
     where T4 : PresentationModelBase<SessaoDoDispositivo, Void>
 {
-    private SessaoDoDispositivo sessaoDoDispositivo;
+    private SessaoDoDispositivo? sessaoDoDispositivo;
 
     protected AplicativoSilvicultura(
         Bus bus,

@@ -11,15 +11,8 @@ public class Bus
     private readonly Dictionary<Type, List<Func<object, CancellationToken, Task>>> eventHandlers = new();
 
     /// <summary>Registers the handler for TMensagem, replacing any earlier one.</summary>
-    public IDisposable RegisterHandler<TMensagem, TResposta>(Func<TMensagem, CancellationToken, Task<TResposta>> handler)
-    {
-        Func<object, CancellationToken, Task<object>> entry = async (message, token) => await handler((TMensagem)message, token);
-        handlers[typeof(TMensagem)] = entry;
-        return new Registration(() =>
-        {
-            if (handlers.TryGetValue(typeof(TMensagem), out var current) && current == entry) handlers.Remove(typeof(TMensagem));
-        });
-    }
+    public void RegisterHandler<TMensagem, TResposta>(Func<TMensagem, CancellationToken, Task<TResposta>> handler) =>
+        handlers[typeof(TMensagem)] = async (message, token) => await handler((TMensagem)message, token);
 
     public IDisposable RegisterEventHandler<TEvento>(Func<TEvento, CancellationToken, Task> handler)
     {

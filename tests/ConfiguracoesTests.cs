@@ -43,8 +43,7 @@ public class ConfiguracoesTests
         var (tipoTela, tipoFerramenta, tipo) = Telas[nome];
         var tela = (dynamic)terminal.Obter<IServiceProvider>().GetService(tipoTela);
         terminal.GuardarDispositivoControlando(tipo, [1.2, 1.2, 1.2], x: 0.5, y: -2);
-        var ferramenta = (ModeloApresentacaoConfiguracaoSilvicultura)terminal.Obter<IServiceProvider>().GetService(tipoFerramenta);
-        await terminal.Navegacao.PushAsync(new PresenterBase<ModeloApresentacaoConfiguracaoSilvicultura, Maquina.Mensagens.ModuloOperacao.SessoesDoDispositivo.Dados.SessaoDoDispositivo, Void>(ferramenta), Terminal.Sessao);
+        var ferramenta = await terminal.Abrir(tipoFerramenta);
         try { tela.SetMonitorDispositivos(terminal.Obter<MonitorDispositivos>()); }
         catch (RuntimeBinderException) { }
         return (tela, ferramenta.ModeloAplicacaoControladorSilvicultura);

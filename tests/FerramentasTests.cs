@@ -48,7 +48,7 @@ public class FerramentasTests
         using var terminal = new Terminal();
         terminal.GuardarDispositivoControlando(tipo, [1.5, 1.5], x: 0.4, y: -1.2);
 
-        await terminal.Navegacao.PushAsync(AbrirPresenter(terminal, tela), Terminal.Sessao);
+        await terminal.Abrir(tela);
 
         var modeloAplicacao = (ModeloAplicacaoControlador)terminal.Obter<IServiceProvider>().GetService(modelo);
         Assert.Equal(terminal.Dispositivo, modeloAplicacao.Identidade.IdentidadeDispositivo);
@@ -61,9 +61,6 @@ public class FerramentasTests
         Assert.Equal(terminal.Dispositivo, monitor.MonitorDispositivosTrabalhando.Selecionado);
         Assert.Single(monitor.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao);
     }
-
-    private static Presentation.View.PresenterBase<ModeloApresentacaoConfiguracaoSilvicultura, Maquina.Mensagens.ModuloOperacao.SessoesDoDispositivo.Dados.SessaoDoDispositivo, Void> AbrirPresenter(Terminal terminal, Type tela) =>
-        new((ModeloApresentacaoConfiguracaoSilvicultura)terminal.Obter<IServiceProvider>().GetService(tela));
 
     [Fact]
     public async Task BackFinalizesTheControllerStopsTheMonitorAndPopsTheTool()

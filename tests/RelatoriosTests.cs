@@ -52,9 +52,7 @@ public class RelatoriosTests
     private static async Task<ModeloAplicacaoControlador> RodarFerramenta(Terminal terminal, string nome)
     {
         terminal.GuardarDispositivoControlando(Modulos[nome].Tipo, [1]);
-        var ferramenta = (ModeloApresentacaoConfiguracaoSilvicultura)Tela(terminal, Modulos[nome].Ferramenta);
-        await terminal.Navegacao.PushAsync(new PresenterBase<ModeloApresentacaoConfiguracaoSilvicultura, SessaoDoDispositivo, Void>(ferramenta), Terminal.Sessao);
-        return ferramenta.ModeloAplicacaoControladorSilvicultura;
+        return (await terminal.Abrir(Modulos[nome].Ferramenta)).ModeloAplicacaoControladorSilvicultura;
     }
 
     /// <summary>Sets the monitor on the report and runs it, as its view does.</summary>

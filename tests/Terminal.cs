@@ -64,6 +64,14 @@ public sealed class Terminal : IDisposable
         return presenter.Model;
     }
 
+    /// <summary>Pushes a tool screen of the given type, run with the session, and returns it.</summary>
+    public async Task<ModeloApresentacaoConfiguracaoSilvicultura> Abrir(Type tela)
+    {
+        var ferramenta = (ModeloApresentacaoConfiguracaoSilvicultura)Container.GetRequiredService(tela);
+        await Navegacao.PushAsync(new PresenterBase<ModeloApresentacaoConfiguracaoSilvicultura, SessaoDoDispositivo, Void>(ferramenta), Sessao);
+        return ferramenta;
+    }
+
     /// <summary>Pushes a screen that takes no input and returns its model.</summary>
     public async Task<T> Mostrar<T>() where T : PresentationModelBase<Void, Void>
     {

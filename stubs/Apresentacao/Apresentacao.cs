@@ -92,9 +92,9 @@ namespace Solribex.Presentation.View
         }
     }
 
-    public enum EventLevel { Information, Warning, Error, Critical }
+    public enum EventLevel { Information, Error, Critical }
 
-    public enum MessageDialogResult { Ok, Cancel }
+    public enum MessageDialogResult { Ok }
 
     public sealed record MessageDialogMessage(string Text, string Title, EventLevel Level);
 

@@ -27,23 +27,23 @@ public sealed class ContainerRegistration
     private readonly ServiceLifetime lifetime;
     private readonly bool withAbstractions;
 
+    private readonly Type type;
+
     internal ContainerRegistration(Type type, ServiceLifetime lifetime, bool withAbstractions = false)
     {
-        Type = type;
+        this.type = type;
         this.lifetime = lifetime;
         this.withAbstractions = withAbstractions;
     }
 
-    public Type Type { get; }
-
-    public ContainerRegistration WithAbstractions() => new(Type, lifetime, true);
+    public ContainerRegistration WithAbstractions() => new(type, lifetime, true);
 
     internal void Register(IServiceCollection services)
     {
-        services.Add(new ServiceDescriptor(Type, Type, lifetime));
+        services.Add(new ServiceDescriptor(type, type, lifetime));
         if (!withAbstractions) return;
-        foreach (var abstraction in Type.GetInterfaces())
-            services.Add(new ServiceDescriptor(abstraction, provider => provider.GetRequiredService(Type), lifetime));
+        foreach (var abstraction in type.GetInterfaces())
+            services.Add(new ServiceDescriptor(abstraction, provider => provider.GetRequiredService(type), lifetime));
     }
 }
 

@@ -22,7 +22,7 @@ namespace Solribex.Maquina.Mensagens.ModuloControlador.Alarmes.Dados
 
 namespace Solribex.Maquina.Mensagens.ModuloControlador.Alarmes
 {
-    public sealed record Pagina<T>(IReadOnlyList<T> Itens, int Total);
+    public sealed record Pagina<T>(IReadOnlyList<T> Itens);
 
     public enum AvisosAlarme { Nenhum, SemCatalogo }
 

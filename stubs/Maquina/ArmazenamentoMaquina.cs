@@ -88,7 +88,7 @@ public sealed class ArmazenamentoMaquina
 
         bus.RegisterHandler<ObterTodosAlarmesTipoAplicacao, Result<Pagina<Alarme>, AvisosAlarme>>((consulta, _) =>
             Task.FromResult(consulta.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Veiculo
-                ? Result<Pagina<Alarme>, AvisosAlarme>.Success(new(CatalogoAlarmes.Skip(consulta.Inicio).Take(consulta.Quantidade).ToList(), CatalogoAlarmes.Length))
+                ? Result<Pagina<Alarme>, AvisosAlarme>.Success(new(CatalogoAlarmes.Skip(consulta.Inicio).Take(consulta.Quantidade).ToList()))
                 : Result<Pagina<Alarme>, AvisosAlarme>.Failure(AvisosAlarme.SemCatalogo)));
     }
 

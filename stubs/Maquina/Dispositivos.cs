@@ -35,7 +35,7 @@ namespace Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.Disp
     {
         public IdentidadeDispositivo IdentidadeDispositivo { get; } = identidadeDispositivo;
 
-        public TParametro Parametro { get; set; } = parametro;
+        public TParametro Parametro { get; } = parametro;
 
         public List<SecaoDispositivoControlando> Secoes { get; } = new();
 

@@ -80,7 +80,7 @@ namespace Solribex.Mathematics.Model.TimeDate
 
 namespace Solribex.Mathematics.Model.GeoMapping
 {
-    public enum ShapeType { Body, Line, Point }
+    public enum ShapeType { Body }
 
     public sealed record ShapePoint(PositionGeographic Position, double Value);
 
