@@ -18,8 +18,8 @@ public class BibliotecaAlarme
         // Parts are joined without padding or culture formatting, so 5 March 2024 becomes "5 / 3 /
         // 2024".
         Data = DataOcorrencia.Day.ToString() + " / " + DataOcorrencia.Month.ToString() + " / " + DataOcorrencia.Year.Value.ToString();
-        // Minutes are not zero-padded, so 9:05 becomes "9 : 5".
-        Hora = DataOcorrencia.Hour.ToString() + " : "+ DataOcorrencia.Minute.ToString();
+        // Minutes are zero-padded, so 9:05 becomes "9 : 05".
+        Hora = DataOcorrencia.Hour.ToString() + " : "+ DataOcorrencia.Minute.ToString("00");
 
     }
     /// <summary>
@@ -33,7 +33,7 @@ public class BibliotecaAlarme
         TipoAlarme =CarregarCulture(traducoesNome);
         DataOcorrencia = dataHora;
         Data= DataOcorrencia.Day.ToString() + " / " + DataOcorrencia.Month.ToString() + " / " + DataOcorrencia.Year.Value.ToString();
-        Hora =DataOcorrencia.Hour.ToString() + " : " + DataOcorrencia.Minute.ToString();
+        Hora =DataOcorrencia.Hour.ToString() + " : " + DataOcorrencia.Minute.ToString("00");
     }
     public IdentidadeAlarme IdentidadeAlarme { get; set; }
     public string TipoAlarme { get; set; }

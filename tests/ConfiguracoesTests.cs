@@ -1,5 +1,9 @@
 using Microsoft.CSharp.RuntimeBinder;
+using Solribex.Framework.Aplicacao.Messaging;
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.DispositivosControlando;
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.TiposAplicacao;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.TiposControlador;
+using Solribex.Maquina.Controladores.Mensagens.ModuloControlador.DispositivosControlando;
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Controladores.ModeloAplicacao;
 using Solribex.Maquina.Controladores.Silvicultura.ModeloAplicacao;
@@ -10,6 +14,7 @@ using Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicativos
 using Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicativos.ModuloSensorDeMuda.Configuracao;
 using Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicativos.ModuloSensorDeMudaSimulado;
 using Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicativos.ModuloSensorDeMudaSimulado.Configuracao;
+using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando;
 using Solribex.Mathematics.Model.Dimensions.Length;
 using Solribex.Presentation.View;
 using Xunit;
@@ -109,6 +114,27 @@ public class ConfiguracoesTests
         await Task.Delay(700);
         Assert.Same(anterior, modelo.Controlador);
         Assert.Equal(0.5, terminal.DispositivoControlandoGuardado().Deslocamento.X.Value);
+    }
+
+    [Theory]
+    [InlineData("SensorDeMudaSimulado")]
+    [InlineData("OpcaoMarcadorDeCovas")]
+    [InlineData("MarcadorDeCovas")]
+    public async Task ASecondSaveWhileTheFirstAwaitsTheStoreIsDropped(string nome)
+    {
+        using var terminal = new Terminal();
+        var (tela, _) = await Preparar(terminal, nome);
+        var pedidos = 0;
+        terminal.Bus.RegisterHandler<ObterOuInicializarDispositivoControlando, Result<DispositivoControlando<ParametroTipoAplicacaoSilvicultura>, AvisosDispositivoControlando>>(
+            (_, _) => { pedidos++; return new TaskCompletionSource<Result<DispositivoControlando<ParametroTipoAplicacaoSilvicultura>, AvisosDispositivoControlando>>().Task; });
+        terminal.Bus.RegisterHandler<ConfigurarSessaoDeTrabalhoDeCovasComando, AvisosDispositivoControlando>(
+            (_, _) => { pedidos++; return new TaskCompletionSource<AvisosDispositivoControlando>().Task; });
+
+        tela.LarguraDoTrabalho = new Metre(6);
+        tela.ComandoSalvar.Execute(null);
+        tela.ComandoSalvar.Execute(null);
+
+        Assert.Equal(1, pedidos);
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSilvicultura.Aplicativos;
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TrabalhosPorAplicacao;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.TiposControlador;
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Controladores.ModeloAplicacao;
@@ -14,6 +15,7 @@ using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloPosicao.MarcadoresD
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloPosicao.SensoresDigitaisDePosicao.Dados;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.ModuloPosicao;
+using Solribex.Maquina.Mensagens.ModuloCapacidade.TrabalhosPorAplicacao.Comandos;
 using Solribex.Maquina.Mensagens.ModuloEmbarcado.Componentes.Dados;
 using Solribex.Mathematics.Model.Dimensions.PlaneAngle;
 using Solribex.Mathematics.Model.Dimensions.Speed;
@@ -21,6 +23,7 @@ using Solribex.Mathematics.Model.Drawing;
 using Solribex.Mathematics.Model.GeoMapping;
 using Solribex.Mathematics.Model.Geographic;
 using Solribex.Mathematics.Model.Legends;
+using Solribex.Presentation.View;
 using Solribex.Presentation.View.UseCase;
 using Xunit;
 using static Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.FabricaIdentidadeComponente;
@@ -117,6 +120,24 @@ public class FerramentasTests
         outraTela.InitializeSensorPosicao();
         await Terminal.Aguardar(() => outraTela.DispositivoControlando != null);
         Assert.Null(outroTerminal.Obter<EmbarcadoSimulado>().UltimoStatus(outroTerminal.Dispositivo, simulado));
+    }
+
+    [Theory]
+    [InlineData(typeof(ModeloApresentacaoSilviculturaSensorDeMuda), TipoSensorPosicao.Radar)]
+    [InlineData(typeof(ModeloApresentacaoSilviculturaSensorDeMudaSimulado), TipoSensorPosicao.BALEEIRO)]
+    public async Task ASeedlingSensorWhoseAntennaTypeIsUnsetChoosesItsDefault(Type tipoTela, TipoSensorPosicao esperado)
+    {
+        using var terminal = new Terminal();
+        RepositorioDispositivoAplicativoSilvicultura.ObterOuInicializar(terminal.Bus, terminal.Dispositivo, terminal.Dispositivo).Result
+            .TryGetValue(out var dispositivoAplicativo, out _);
+        dispositivoAplicativo.Parametros.TipoAntena = null;
+        await RepositorioDispositivoAplicativoSilvicultura.Alterar(terminal.Bus, terminal.Dispositivo, dispositivoAplicativo);
+        dynamic tela = await terminal.Abrir(tipoTela);
+
+        tela.InitializeSensorPosicao();
+
+        await Terminal.Aguardar(() => terminal.DispositivoControlandoGuardado() != null);
+        Assert.Equal(esperado, InicioTests.TipoAntenaGuardado(terminal));
     }
 
     [Fact]
@@ -261,6 +282,22 @@ public class FerramentasTests
     }
 
     [Fact]
+    public async Task SavingAShapeTheStoreRefusesShowsTheError()
+    {
+        using var terminal = new Terminal();
+        terminal.GuardarDispositivoControlando(IdentidadeTipoControladorSilvicultura.BlocoDeValvulas, [1]);
+        await terminal.Abrir<ModeloApresentacaoSilviculturaIrrigacaoBlocoDeValvulas>();
+        var navegacao = await terminal.Mostrar<ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas>();
+        navegacao.ShapeMap = new ShapeMap(ShapeType.Body);
+        await navegacao.SavingShape();
+        terminal.Bus.RegisterHandler<AlterarTrabalhoPorAplicacao, AvisosTrabalhoPorAplicacao>((_, _) => Task.FromResult(AvisosTrabalhoPorAplicacao.NaoEncontrado));
+
+        await navegacao.SavingShape();
+
+        Assert.Equal(new MessageDialogMessage("NaoEncontrado", "ERRO", EventLevel.Critical), terminal.Obter<MessageDialog>().LastMessage);
+    }
+
+    [Fact]
     public async Task DevicesThatAppearAfterTheMonitorIsSetGetTheNavigationLegends()
     {
         using var terminal = new Terminal();
@@ -288,5 +325,32 @@ public class FerramentasTests
         await Task.Delay(4000);
         Assert.True(navegacao.ExibirMenuVista);
         await Terminal.Aguardar(() => !navegacao.ExibirMenuVista, 10000);
+    }
+}
+
+/// <summary>Runs alone, after the other tests, because it reads the processor time of the whole process.</summary>
+[CollectionDefinition(nameof(MenuTests), DisableParallelization = true)]
+[Collection(nameof(MenuTests))]
+public class MenuTests
+{
+    [Fact]
+    public async Task AMenuHiddenByHandStopsWaitingToHideItself()
+    {
+        using var terminal = new Terminal();
+        var navegacoes = new dynamic[]
+        {
+            terminal.Obter<ModuloApresentacaoNavegacaoSensorDeMuda>(), terminal.Obter<ModuloApresentacaoNavegacaoSensorDeMudaSimulado>(),
+            terminal.Obter<ModuloApresentacaoNavegacaoMarcadorDeCovas>(), terminal.Obter<ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas>(),
+        };
+        foreach (var navegacao in navegacoes) navegacao.ExibirMenuVista = true;
+        await Task.Delay(300);
+        foreach (var navegacao in navegacoes) navegacao.ExibirMenuVista = false;
+        await Task.Delay(300);
+
+        var processo = System.Diagnostics.Process.GetCurrentProcess();
+        var antes = processo.TotalProcessorTime;
+        await Task.Delay(1000);
+        processo.Refresh();
+        Assert.True(processo.TotalProcessorTime - antes < TimeSpan.FromMilliseconds(500), "a hidden menu still spins its wait");
     }
 }

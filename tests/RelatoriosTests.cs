@@ -111,7 +111,7 @@ public class RelatoriosTests
             Assert.All(lista.Take(10), a => Assert.Equal("Velocidade acima do limite", a.TipoAlarme));
             Assert.All(lista.Skip(10), a => Assert.Equal("Falha no GPS", a.TipoAlarme));
             Assert.Equal("5 / 3 / 2024", lista[0].Data);
-            Assert.Equal("9 : 5", lista[0].Hora);
+            Assert.Equal("9 : 05", lista[0].Hora);
         }
         finally
         {

@@ -267,6 +267,10 @@ public class ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas : PresentationM
                     trabalhoPorAplicacao.Identidade.IdentidadeTrabalho.IdentidadeDispositivo,
                     trabalhoPorAplicacao.CriarTrabalhoPorAplicacao()))
                 .WithSync();
+            if (aviso != AvisosTrabalhoPorAplicacao.Nenhum)
+            {
+                await messageDialog.ShowAsync(aviso.ToString(), "ERRO", EventLevel.Critical).WithSync();
+            }
         }
     }
     
@@ -512,8 +516,8 @@ public class ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas : PresentationM
         }
         else
         {
-            // When the menu is hidden, the stopwatch is zeroed so the next display counts from the
-            // beginning.
+            // When the menu is hidden, the stopwatch is zeroed and stopped, which also ends the
+            // background wait, so the next display counts from the beginning.
             stopWatchOcultarMenu.Reset();
         }
     }
@@ -524,8 +528,11 @@ public class ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas : PresentationM
         while (true)
         {
             // The loop waits until the elapsed time passes CloseMenuInSeconds and only then runs
-            // the action. Calling RestarStopWatchOcultarMenu meanwhile restarts the count, so user
-            // activity keeps the menu open longer.
+            // the action; it ends without it once the menu is hidden and the stopwatch stopped.
+            // Calling RestarStopWatchOcultarMenu meanwhile restarts the count, so user activity
+            // keeps the menu open longer.
+            if (!stopWatchOcultarMenu.IsRunning)
+                break;
             if (stopWatchOcultarMenu.Elapsed.Seconds <= CloseMenuInSeconds)
             {
                 continue;

@@ -11,11 +11,11 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
 public partial class ModeloApresentacaoConfiguracaoOpcaoMarcadorDeCovas : PresentationModelBase<Void, Void>
 {
     /// <summary>
-    /// async void because the command calls it fire-and-forget; a failed store is shown in a dialog
-    /// and ends the process, as on the other settings screens. The controller restarts only when the
+    /// The command awaits the returned task, so a press while a save runs is dropped; a failed store
+    /// is shown in a dialog and ends the process, as on the other settings screens. The controller restarts only when the
     /// width or the offset was stored.
     /// </summary>
-    private async void FuncaoSalvar()
+    private async Task FuncaoSalvar()
     {
         if (ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Identidade is null ||
             ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador is null)

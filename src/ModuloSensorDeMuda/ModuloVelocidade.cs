@@ -57,9 +57,9 @@ public class ModeloApresentacaoSilviculturaSensorDeMuda : ModeloApresentacaoConf
     public async void InitializeSensorPosicao()
     {
         var disp = await TaskObterDispositivoAplicativo().WithSync();
-        // With no app device, or a TipoAntena equal to the default, the selection is keyed by
-        // device identity and uses the current TipoSensorPosicao, which starts as Radar.
-        if (disp == null || disp.Parametros.TipoAntena == default(TipoSensorPosicao))
+        // With no app device, or a TipoAntena unset or equal to the default, the selection is
+        // keyed by device identity and uses the current TipoSensorPosicao, which starts as Radar.
+        if (disp == null || disp.Parametros.TipoAntena.GetValueOrDefault() == default(TipoSensorPosicao))
             await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(
                 sessaoDoDispositivo.Identidade.IdentidadeDispositivo, TipoSensorPosicao, true, true).WithSync();
         else
@@ -296,8 +296,8 @@ public class ModuloApresentacaoNavegacaoSensorDeMuda : PresentationModelBase<Voi
         }
         else
         {
-            // When the menu is hidden the count goes back to zero and stops, so the next showing
-            // waits the full delay again.
+            // When the menu is hidden the count goes back to zero and stops, which ends the
+            // background wait, so the next showing waits the full delay again.
             stopWatchOcultarMenu.Reset();
         }
     }
@@ -311,7 +311,8 @@ public class ModuloApresentacaoNavegacaoSensorDeMuda : PresentationModelBase<Voi
         {
             // Elapsed.Seconds is only the seconds part of the elapsed time (0 to 59), not the
             // total, so this waits while that part is 0 to 5 and fires on 6. The loop spins on a
-            // pool thread and yields nothing between checks.
+            // pool thread and yields nothing between checks, until the stopwatch is stopped.
+            if (!stopWatchOcultarMenu.IsRunning) break;
             if (stopWatchOcultarMenu.Elapsed.Seconds <= CloseMenuInSeconds) continue;
             action.Invoke();
             break;

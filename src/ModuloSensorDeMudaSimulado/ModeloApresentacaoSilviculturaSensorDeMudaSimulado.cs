@@ -81,15 +81,15 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
         public async void InitializeSensorPosicao()
         {
             DispositivoAplicativo<ParametrosAplicativoSilvicultura> disp = await TaskObterDispositivoAplicativo().WithSync();
-            // A missing device or an integrated GPS antenna both fall back to selecting by the
-            // session's device identity with the default type.
-            if (disp == null || disp.Parametros.TipoAntena == TipoSensorPosicao.GPSIntegrado)
+            // A missing device, an unset antenna or an integrated GPS antenna all fall back to
+            // selecting by the session's device identity with the default type.
+            if (disp == null || disp.Parametros.TipoAntena is null or TipoSensorPosicao.GPSIntegrado)
             {
                 await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(sessaoDoDispositivo.Identidade.IdentidadeDispositivo, TipoSensorPosicao, true, true).WithSync();
             }
             else
             {
-                // In this branch TipoAntena is known not to be GPSIntegrado, so the conditional
+                // In this branch TipoAntena is set and not GPSIntegrado, so the conditional
                 // always picks the stored antenna type.
                 await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(disp, disp.Parametros.TipoAntena.Value != TipoSensorPosicao.GPSIntegrado ? disp.Parametros.TipoAntena.Value : tipoSensor, true, true).WithSync();
             }

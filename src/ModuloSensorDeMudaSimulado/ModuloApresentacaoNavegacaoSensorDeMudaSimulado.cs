@@ -209,7 +209,7 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
 
         /// <summary>
         /// Showing the menu starts a background wait that sets it back to false; hiding it resets
-        /// the stopwatch so the next show counts from zero.
+        /// and stops the stopwatch, which ends that wait, so the next show counts from zero.
         /// </summary>
         private void OcultarExibirMenuVista()
         {
@@ -229,8 +229,8 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
         }
 
         /// <summary>
-        /// Spins without sleeping until the time is up, so one thread stays busy for the whole
-        /// wait. Restart on the stopwatch moves the deadline.
+        /// Spins without sleeping until the time is up or the stopwatch is stopped, so one thread
+        /// stays busy for the whole wait. Restart on the stopwatch moves the deadline.
         /// </summary>
         private Task RunInBackground(Action action)
         {
@@ -238,6 +238,8 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
 
             while (true)
             {
+                if (!stopWatchOcultarMenu.IsRunning)
+                    break;
                 if (stopWatchOcultarMenu.Elapsed.Seconds > CloseMenuInSeconds)
                 {
                     action.Invoke();

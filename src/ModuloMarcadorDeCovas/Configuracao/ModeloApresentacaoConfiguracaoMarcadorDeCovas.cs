@@ -128,10 +128,10 @@ public class ModeloApresentacaoConfiguracaoMarcadorDeCovas : PresentationModelBa
     }
 
     /// <summary>
-    /// This is async void and nothing awaits it, so every failure must be caught here. Otherwise it
-    /// would escape to the synchronisation context.
+    /// The command awaits the returned task, so a press while a save runs is discarded. Every
+    /// failure is caught here and shown.
     /// </summary>
-    private async void FuncaoSalvar()
+    private async Task FuncaoSalvar()
     {
         try
         {

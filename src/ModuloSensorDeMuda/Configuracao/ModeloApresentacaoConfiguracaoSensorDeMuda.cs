@@ -201,8 +201,8 @@ public class ModeloApresentacaoConfiguracaoSensorDeMuda : PresentationModelBase<
                         ModeloAplicacaoControladorSilviculturaSensorDeMuda.Identidade.IdentidadeDispositivo,
                         (IdentidadeTipoControladorSilvicultura)ModeloAplicacaoControladorSilviculturaSensorDeMuda.IdentidadeTipoControlador.Valor).NoSync();
 
-                // If the record cannot be read, the offset change is dropped without a message and
-                // does not by itself trigger a restart.
+                // If the record cannot be read, the error is shown and the offset change does not
+                // by itself trigger a restart.
                 if (dispositivoControlando.TryGetValue(out DispositivoControlando<ParametroTipoAplicacaoSilvicultura>? value, out var error))
                 {
                     // Only the offset is replaced on the fetched record; the other fields are
@@ -222,6 +222,10 @@ public class ModeloApresentacaoConfiguracaoSensorDeMuda : PresentationModelBase<
                             break;
                     }
                     deveAlterarParametro = true;
+                }
+                else
+                {
+                    await messageDialog.ShowAsync(error.ToString(), "Erro Trocando Deslocamento", EventLevel.Error).WithSync();
                 }
             }
             

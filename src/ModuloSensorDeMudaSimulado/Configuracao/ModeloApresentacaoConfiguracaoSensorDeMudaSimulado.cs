@@ -134,10 +134,10 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
         }
 
         /// <summary>
-        /// async void: exceptions thrown after the first await are not observed by the command, so
-        /// failures are handled inline by showing a dialog and exiting the process.
+        /// The command awaits the returned task, so a press while a save runs is dropped; failures
+        /// are handled inline by showing a dialog and exiting the process.
         /// </summary>
-        private async void FuncaoSalvar()
+        private async Task FuncaoSalvar()
         {
             if (ModeloAplicacaoControladorSilviculturaSensorDeMuda.Identidade is not null &&
                 ModeloAplicacaoControladorSilviculturaSensorDeMuda.Controlador is not null)
@@ -200,9 +200,12 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
                             await Finish(Void.Value).WithSync();
                             Environment.Exit(0);
                         }
-                        // If the fetch in Obter fails, resultado is not set by this block and no
-                        // dialog is shown.
                         resultado = true;
+                    }
+                    else
+                    {
+                        // A failed fetch shows the error; resultado is not set by this block.
+                        await messageDialog.ShowAsync(errors.ToString(), "Erro Trocando Deslocamento", EventLevel.Critical).WithSync();
                     }
                 }
 

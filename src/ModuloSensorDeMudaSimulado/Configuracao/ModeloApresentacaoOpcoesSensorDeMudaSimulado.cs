@@ -36,10 +36,9 @@ public class ModeloApresentacaoOpcoesSensorDeMudaSimulado : PresentationModelBas
     protected override Task OnRunFinishing() => Task.CompletedTask;
 
     /// <summary>
-    /// async void because it is the command callback; an exception after the await cannot be
-    /// observed by the caller.
+    /// The command awaits the returned task, so a press while the exit runs is dropped.
     /// </summary>
-    private async void FuncaoSairDaAplicacao()
+    private async Task FuncaoSairDaAplicacao()
     {
         // Finish runs before the pop, so the application is stopped before its screen leaves the
         // navigation stack.
