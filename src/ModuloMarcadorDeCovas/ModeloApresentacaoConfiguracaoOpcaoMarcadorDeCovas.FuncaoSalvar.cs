@@ -12,8 +12,8 @@ public partial class ModeloApresentacaoConfiguracaoOpcaoMarcadorDeCovas : Presen
 {
     /// <summary>
     /// The command awaits the returned task, so a press while a save runs is dropped; a failed store
-    /// is shown in a dialog and ends the process, as on the other settings screens. The controller restarts only when the
-    /// width or the offset was stored.
+    /// is shown in a dialog and ends the process, as on the other settings screens. The controller
+    /// restarts only when the width or the offset was stored.
     /// </summary>
     private async Task FuncaoSalvar()
     {
