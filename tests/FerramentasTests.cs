@@ -342,9 +342,12 @@ public class MenuTests
             terminal.Obter<ModuloApresentacaoNavegacaoSensorDeMuda>(), terminal.Obter<ModuloApresentacaoNavegacaoSensorDeMudaSimulado>(),
             terminal.Obter<ModuloApresentacaoNavegacaoMarcadorDeCovas>(), terminal.Obter<ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas>(),
         };
-        foreach (var navegacao in navegacoes) navegacao.ExibirMenuVista = true;
-        await Task.Delay(300);
-        foreach (var navegacao in navegacoes) navegacao.ExibirMenuVista = false;
+        foreach (var navegacao in navegacoes)
+        {
+            navegacao.ExibirMenuVista = true;
+            await Task.Delay(300);
+            navegacao.ExibirMenuVista = false;
+        }
         await Task.Delay(300);
 
         var processo = System.Diagnostics.Process.GetCurrentProcess();
