@@ -14,7 +14,7 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
         /// controller restarted; a failed store is shown in a dialog and ends the process, as on the
         /// other settings screens.
         /// </summary>
-        private async void FuncaoSalvar()
+        private async Task FuncaoSalvar()
         {
             if(ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Identidade == null ||
                ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador == null) return;
