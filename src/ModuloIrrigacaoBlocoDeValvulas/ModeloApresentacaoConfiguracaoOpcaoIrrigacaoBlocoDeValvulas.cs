@@ -77,10 +77,9 @@ public class ModeloApresentacaoConfiguracaoOpcaoIrrigacaoBlocoDeValvulas : Prese
         if (ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador == null)
             return;
         // Working width is the sum of all section widths; with no sections it is 0.
-        var larguraEmCentimetros = ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas
+        var larguraDoTrabalho = ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas
             .Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Secoes.Sum(x => x.Largura.Value);
-        // The sum is named as centimetres but is passed to Metre without any conversion.
-        LarguraDoTrabalho = new Metre(larguraEmCentimetros);
+        LarguraDoTrabalho = new Metre(larguraDoTrabalho);
         // X and Y are taken from the work session offset as they are, with no conversion.
         MetreGpsAteOSensorX = ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Deslocamento.X;
         MetreGpsAteOSensorY = ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Deslocamento.Y;

@@ -306,7 +306,7 @@ public class ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas : PresentationM
             );
 
         var resultadoTrabalho = await Bus.Send(consultaTrabalho).NoSync();
-        if (resultadoTrabalho.TryGetValue(out var informacaoShapePonto, out var and))
+        if (resultadoTrabalho.TryGetValue(out var informacaoShapePonto, out _))
         {
             InformacaoShapePonto = informacaoShapePonto;
             if (InformacaoShapePonto != null)
@@ -419,7 +419,7 @@ public class ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas : PresentationM
     
     private PropertyChangedEventHandler ConfiguracaoSecao_PropertyTrocada(int index, string key)
     {
-        PropertyChangedEventHandler x =  delegate(object? sender, PropertyChangedEventArgs args)
+        PropertyChangedEventHandler handler =  delegate(object? sender, PropertyChangedEventArgs args)
         {
             if (sender != null)
             {
@@ -428,15 +428,15 @@ public class ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas : PresentationM
         };
         // Exactly one handler is kept per key. A second request for the same key replaces the
         // stored handler with the new one, which is then returned.
-        if (eventPropertyHandlerDictionary.TryAdd(key, x))
+        if (eventPropertyHandlerDictionary.TryAdd(key, handler))
         {
-            return x;
+            return handler;
         }
         else
         {
             eventPropertyHandlerDictionary.Remove(key);
-            eventPropertyHandlerDictionary.Add(key,x);
-            return x;
+            eventPropertyHandlerDictionary.Add(key,handler);
+            return handler;
         }
     }
     
@@ -469,7 +469,7 @@ public class ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas : PresentationM
             var comando = new AlterarSensorDigitalDePosicaoManual(
                 ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.Identidade.IdentidadeDispositivo,
                 true, FabricaIdentidadeComponente.SensorDigitalDePosicaoSimulado.PresencaOleoBicoAgricola, statusSensorDigitalDePosicao);
-            var aaa = await Bus.Send(comando).NoSync();
+            await Bus.Send(comando).NoSync();
         }
     }
     

@@ -40,7 +40,7 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
         /// obtained.
         /// </summary>
         private TipoSensorPosicao tipoSensor = TipoSensorPosicao.MarcadorManual;
-        private DispositivoControlando<ParametroTipoAplicacaoSilvicultura> pd;
+        private DispositivoControlando<ParametroTipoAplicacaoSilvicultura> dispositivoControlandoAtual;
 
         public ModeloApresentacaoSilviculturaMarcadorDeCovas(Bus bus, MessageDialog messageDialog, System.Threading.SynchronizationContext synchronizationContext, NavigationController navigationController, MonitorDispositivos monitorDispositivos, ModeloAplicacaoControladorSilviculturaMarcadorDeCovas modeloAplicacaoControladorSilviculturaMarcadorDeCovas, SelecaoTipoSensorPosicao selecaoTipoSensorPosicao) : base(bus, messageDialog, synchronizationContext, navigationController, monitorDispositivos, modeloAplicacaoControladorSilviculturaMarcadorDeCovas)
         {
@@ -51,12 +51,12 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
 
         public DispositivoControlando<ParametroTipoAplicacaoSilvicultura> DispositivoControlando
         {
-            get => pd;
+            get => dispositivoControlandoAtual;
             set
             {
                 // Reference comparison: assigning the same instance raises no change notification.
-                if (pd == value) return;
-                pd = value;
+                if (dispositivoControlandoAtual == value) return;
+                dispositivoControlandoAtual = value;
                 OnPropertyChanged(nameof(DispositivoControlando));
             }
         }

@@ -35,7 +35,7 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
         private const int CloseMenuInSeconds = 5;
         bool exibirMenuVista;
         readonly Stopwatch stopWatchOcultarMenu = new();
-        MonitorDispositivos qq;
+        MonitorDispositivos monitorDispositivos;
         /// <summary>
         /// The alarm and point-based legends share the same colours. The summarised point-based
         /// collection reuses the point-based legend.
@@ -49,7 +49,7 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
         /// </summary>
         readonly LegendWithPaint legendaTelemetriaContinuaResumida = new LegendaFixa(new(150, 118, 253, 158), new(0, new Color(0, 118, 253, 158), paintDoLambo: true));
         readonly LegendWithPaint legendaTelemetriaContinua = new LegendaFixa(new(150, 118, 253, 158), new(0, new Color(0, 118, 253, 158), paintDoLambo: true));
-        ICommand qr;
+        ICommand comandoSimularEletronica;
 
         public ModuloApresentacaoNavegacaoMarcadorDeCovas(Bus bus, 
             ModeloAplicacaoControladorSilviculturaMarcadorDeCovas modeloAplicacaoControladorSilviculturaMarcadorDeCovas)
@@ -65,22 +65,22 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
 
         public MonitorDispositivos MonitorDispositivos
         {
-            get => qq;
+            get => monitorDispositivos;
             private set
             {
-                if (Equals(qq, value)) return;
-                qq = value;
+                if (Equals(monitorDispositivos, value)) return;
+                monitorDispositivos = value;
                 OnPropertyChanged();
             }
         }
 
         public ICommand ComandoSimularEletronica
         {
-            get => qr;
+            get => comandoSimularEletronica;
             private set
             {
-                if (Equals(qr, value)) return;
-                qr = value;
+                if (Equals(comandoSimularEletronica, value)) return;
+                comandoSimularEletronica = value;
                 OnPropertyChanged();
             }
         }
@@ -201,7 +201,7 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
             {
                 var idDispositivo = ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador.Identidade.IdentidadeDispositivo;
                 var estahabilitado = true;
-                var i = FabricaIdentidadeComponente.MarcadorDePosicaoSimulado.MarcadorDePosicaoSimulado;
+                var identidade = FabricaIdentidadeComponente.MarcadorDePosicaoSimulado.MarcadorDePosicaoSimulado;
                 // The marker segment runs from 3 m behind the machine (heading + 180°, normalised)
                 // to the current position. For example, with a heading of 90° the start point is 3
                 // m along 270°.
@@ -214,7 +214,7 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
                                      (ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador.StatusControlador.Heading + ArcDegree.Degree180).AbsAngle()),
                     PosicaoFinal = ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador.StatusControlador.Posicao
                 };
-                var cmd = new AlterarMarcadorDePosicaoManual(idDispositivo, estahabilitado, i, valor);
+                var cmd = new AlterarMarcadorDePosicaoManual(idDispositivo, estahabilitado, identidade, valor);
                 await Bus.Send(cmd).NoSync();
             }
         }

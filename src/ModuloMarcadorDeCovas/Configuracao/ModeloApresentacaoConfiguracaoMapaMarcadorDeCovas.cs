@@ -97,16 +97,16 @@ public class ModeloApresentacaoConfiguracaoMapaMarcadorDeCovas : PresentationMod
                 foreach (var item in e.NewItems)
                 {
                     // The cast throws InvalidCastException if the collection holds any other type.
-                    var dto = (DispositivoTrabalhandoPorAplicacao)item;
-                    dto.ColecaoApontamentoAlarme.Legenda = legendaTelemetriaApontamentoAlarme;
-                    dto.ColecaoTelemetriaPontual.Legenda = legendaTelemetriaPontual;
+                    var dispositivo = (DispositivoTrabalhandoPorAplicacao)item;
+                    dispositivo.ColecaoApontamentoAlarme.Legenda = legendaTelemetriaApontamentoAlarme;
+                    dispositivo.ColecaoTelemetriaPontual.Legenda = legendaTelemetriaPontual;
                     // The point and summarised point layers share one legend, and so do the two
                     // intermittent layers. Only the continuous layers get separate legends.
-                    dto.ColecaoTelemetriaPontualResumida.Legenda = legendaTelemetriaPontual;
-                    dto.ColecaoTelemetriaIntermitente.Legenda = legendaTelemetriaIntermitente;
-                    dto.ColecaoTelemetriaIntermitenteResumida.Legenda = legendaTelemetriaIntermitente;
-                    dto.ColecaoTelemetriaContinua.Legenda = legendaTelemetriaContinua;
-                    dto.ColecaoTelemetriaContinuaResumida.Legenda = legendaTelemetriaContinuaResumida;
+                    dispositivo.ColecaoTelemetriaPontualResumida.Legenda = legendaTelemetriaPontual;
+                    dispositivo.ColecaoTelemetriaIntermitente.Legenda = legendaTelemetriaIntermitente;
+                    dispositivo.ColecaoTelemetriaIntermitenteResumida.Legenda = legendaTelemetriaIntermitente;
+                    dispositivo.ColecaoTelemetriaContinua.Legenda = legendaTelemetriaContinua;
+                    dispositivo.ColecaoTelemetriaContinuaResumida.Legenda = legendaTelemetriaContinuaResumida;
                 }
                 break;
             case NotifyCollectionChangedAction.Remove:

@@ -312,14 +312,14 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
             {
                 // Example: working 30 of total 120 gives 25.00. Each share is capped at 100 on its
                 // own; the three are not forced to add up to 100.
-                var total = (float)Math.Round(100f * tempoTrabalhando / TotalPecorrido, 2);
-                PocentagemTrabalhado = new Percent(total > 100 ? 100 : total);
+                var valorPorcentagem = (float)Math.Round(100f * tempoTrabalhando / TotalPecorrido, 2);
+                PocentagemTrabalhado = new Percent(valorPorcentagem > 100 ? 100 : valorPorcentagem);
 
-                total = (float)Math.Round(100f * tempoParado / TotalPecorrido, 2);
-                PocentagemParado = new Percent(total > 100 ? 100 : total);
+                valorPorcentagem = (float)Math.Round(100f * tempoParado / TotalPecorrido, 2);
+                PocentagemParado = new Percent(valorPorcentagem > 100 ? 100 : valorPorcentagem);
 
-                total = (float)Math.Round(100f * tempoTranslado / TotalPecorrido, 2);
-                PocentagemTranslado = new Percent(total > 100 ? 100 : total);
+                valorPorcentagem = (float)Math.Round(100f * tempoTranslado / TotalPecorrido, 2);
+                PocentagemTranslado = new Percent(valorPorcentagem > 100 ? 100 : valorPorcentagem);
             }
         }
     }
