@@ -553,64 +553,60 @@ public class ModuloApresentacaoNavegacaoIrrigacaoBlocoDeValvulas : PresentationM
             var identidadeDispositivo =
                 ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.Identidade
                     .IdentidadeDispositivo;
-            var simulado = true;
             var identidadeIrrigadorDeMuda =
                 FabricaIdentidadeComponente.IrrigadorDeMudaSimulado.IrrigadorDeMuda;
             // The simulation sends two status changes in order. First the currently simulated
             // valve is reported as switched off. Then a newly drawn valve is reported as switched
             // on. This mirrors a real valve handover.
-            var statusIrrigadorDeMuda = new StatusIrrigadorDeMuda()
+            var statusValvulaDesligada = new StatusIrrigadorDeMuda()
             {
                 Data = SolribexEpochDateTime.Now,
                 EstaHabilitado = false,
                 NumeroDaValvula = ValvulaLigadaSimulada,
                 Velocidade = ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.StatusControlador.Velocidade
             };
-            var pos1 =
+            var posicaoAoDesligar =
                 ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.StatusControlador.Posicao;
             // The segment starts 3 metres behind the machine, along the heading turned by 180
             // degrees, and ends at the current position. With a heading of 90 degrees the start
             // point lies 3 m along 270 degrees. AbsAngle keeps the sum inside the angle range, so
             // 300 + 180 becomes 120.
-            statusIrrigadorDeMuda.PosicaoInicial = pos1.RhumbDestinationPoint(
+            statusValvulaDesligada.PosicaoInicial = posicaoAoDesligar.RhumbDestinationPoint(
                 new Solribex.Mathematics.Model.Dimensions.Length.Metre(3),
                 (ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.StatusControlador.Heading +
                  Solribex.Mathematics.Model.Dimensions.PlaneAngle.ArcDegree.Degree180).AbsAngle());
-            statusIrrigadorDeMuda.PosicaoFinal =
+            statusValvulaDesligada.PosicaoFinal =
                 ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.StatusControlador.Posicao;
-            var cmd1 =
-                new AlterarIrrigadorDeMudaManual(identidadeDispositivo, simulado,
-                    identidadeIrrigadorDeMuda, statusIrrigadorDeMuda);
-            await Bus.Send(cmd1).NoSync();
+            var comandoDesligarValvula =
+                new AlterarIrrigadorDeMudaManual(identidadeDispositivo, true,
+                    identidadeIrrigadorDeMuda, statusValvulaDesligada);
+            await Bus.Send(comandoDesligarValvula).NoSync();
             // The upper bound of GetInt32 is exclusive, so this picks a valve from 1 to 10. That
             // matches the ten entries in NumSecoes and never yields 0, which would mean no valve.
             ValvulaLigadaSimulada = Convert.ToByte(RandomNumberGenerator.GetInt32(1, 11));
-            var identidadeDispositivo1 =
+            var identidadeDispositivoAoLigar =
                 ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.Identidade
                     .IdentidadeDispositivo;
-            var simulado1 = true;
-            var identidadeIrrigadorDeMuda1 =
-                FabricaIdentidadeComponente.IrrigadorDeMudaSimulado.IrrigadorDeMuda;
-            var statusIrrigadorDeMuda1 = new StatusIrrigadorDeMuda()
+            var statusValvulaLigada = new StatusIrrigadorDeMuda()
             {
                 Data = SolribexEpochDateTime.Now,
                 EstaHabilitado = true,
                 NumeroDaValvula = ValvulaLigadaSimulada,
                 Velocidade = ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.StatusControlador.Velocidade
             };
-            var pos = ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.StatusControlador.Posicao;
+            var posicaoAoLigar = ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.StatusControlador.Posicao;
             // Same 3 m segment behind the machine as the switch-off report, recomputed so both
             // reports use the current controller status.
-            statusIrrigadorDeMuda1.PosicaoInicial = pos.RhumbDestinationPoint(new Solribex.Mathematics.Model.Dimensions.Length.Metre(3),
+            statusValvulaLigada.PosicaoInicial = posicaoAoLigar.RhumbDestinationPoint(new Solribex.Mathematics.Model.Dimensions.Length.Metre(3),
                 (ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.StatusControlador.Heading +
                  Solribex.Mathematics.Model.Dimensions.PlaneAngle.ArcDegree.Degree180).AbsAngle());
-            statusIrrigadorDeMuda1.PosicaoFinal =
+            statusValvulaLigada.PosicaoFinal =
                 ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador.StatusControlador.Posicao;
-            var cmd =
-                new AlterarIrrigadorDeMudaManual(identidadeDispositivo1, simulado1,
-                    identidadeIrrigadorDeMuda1, statusIrrigadorDeMuda1);
-            await Bus.Send(cmd).NoSync();
-            Console.WriteLine($"ValvulaLigadaSimulada: {ValvulaLigadaSimulada.ToString()}");
+            var comandoLigarValvula =
+                new AlterarIrrigadorDeMudaManual(identidadeDispositivoAoLigar, true,
+                    identidadeIrrigadorDeMuda, statusValvulaLigada);
+            await Bus.Send(comandoLigarValvula).NoSync();
+            Console.WriteLine($"ValvulaLigadaSimulada: {ValvulaLigadaSimulada}");
         }
     }
 }

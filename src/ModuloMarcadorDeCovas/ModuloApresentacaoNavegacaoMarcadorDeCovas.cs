@@ -200,7 +200,6 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
             if (ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador?.StatusControlador?.Status == true)
             {
                 var idDispositivo = ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador.Identidade.IdentidadeDispositivo;
-                var estahabilitado = true;
                 var identidade = FabricaIdentidadeComponente.MarcadorDePosicaoSimulado.MarcadorDePosicaoSimulado;
                 // The marker segment runs from 3 m behind the machine (heading + 180°, normalised)
                 // to the current position. For example, with a heading of 90° the start point is 3
@@ -214,7 +213,7 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
                                      (ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador.StatusControlador.Heading + ArcDegree.Degree180).AbsAngle()),
                     PosicaoFinal = ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Controlador.StatusControlador.Posicao
                 };
-                var cmd = new AlterarMarcadorDePosicaoManual(idDispositivo, estahabilitado, identidade, valor);
+                var cmd = new AlterarMarcadorDePosicaoManual(idDispositivo, true, identidade, valor);
                 await Bus.Send(cmd).NoSync();
             }
         }

@@ -153,7 +153,7 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
         private async Task TaskAlterarDispositivoControlando()
         {
             const SensorDigitalDePosicaoSimulado sensorDigitalDePosicaoSimulado = SensorDigitalDePosicaoSimulado.Batelao;
-            AvisosComponenteSimulado avisoSimulador = await Bus.Send(new AlterarSensorDigitalDePosicaoManual(ModeloAplicacaoControladorSilviculturaSensorDeMudaSimulado.Identidade.IdentidadeDispositivo,
+            await Bus.Send(new AlterarSensorDigitalDePosicaoManual(ModeloAplicacaoControladorSilviculturaSensorDeMudaSimulado.Identidade.IdentidadeDispositivo,
                 true,
                 sensorDigitalDePosicaoSimulado,
                 new StatusSensorDigitalDePosicao())).NoSync();
@@ -163,7 +163,7 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
             // is raised for this edit.
             DispositivoControlando.Secoes[0].ComponenteTeorico0.IdentidadeComponente = ident;
 
-            AvisosDispositivoControlando retorno = await RepositorioDispositivoControlandoSilvicultura.Alterar(Bus, ModeloAplicacaoControladorSilviculturaSensorDeMudaSimulado.Identidade.IdentidadeDispositivo, DispositivoControlando).WithSync();
+            await RepositorioDispositivoControlandoSilvicultura.Alterar(Bus, ModeloAplicacaoControladorSilviculturaSensorDeMudaSimulado.Identidade.IdentidadeDispositivo, DispositivoControlando).WithSync();
         }
 
         /// <summary>

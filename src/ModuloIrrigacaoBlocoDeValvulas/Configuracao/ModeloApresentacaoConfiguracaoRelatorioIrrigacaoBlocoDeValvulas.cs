@@ -214,8 +214,7 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioIrrigacaoBlocoDeValv
                 return;
             }
 
-            ListaAlarmes.AddRange(alarmes.Itens.ToArray()
-                .ToList());
+            ListaAlarmes.AddRange(alarmes.Itens);
         }
 
         // The list is cleared before the two loaders run because both of them append to it.

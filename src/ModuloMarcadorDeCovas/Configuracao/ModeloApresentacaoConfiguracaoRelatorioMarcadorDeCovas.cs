@@ -160,7 +160,7 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
                 var retornoObterTodosAlarmes = await bus.Send(comandoObterTodosAlarmes).WithSync();
                 if (!retornoObterTodosAlarmes.TryGetValue(out var alarmes, out _))
                     return;
-                ListaAlarmes.AddRange(alarmes.Itens.ToArray());
+                ListaAlarmes.AddRange(alarmes.Itens);
             }
 
             // Detailed entries are added before the summarised ones, so after the cut to fifteen
@@ -188,8 +188,7 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
         {
             // Without an identity there is no device to ask for alarms, so neither indicators nor
             // alarms are loaded.
-            if (ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Identidade ==
-                (IdentidadeDispositivoControlando)null)
+            if (ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Identidade == null)
                 return;
             CarregarRelatorioIndicadores();
             // The method is async void, so a failure here cannot reach the caller of

@@ -173,7 +173,7 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
                     return;
                 }
 
-                ListaAlarmes.AddRange(alarmes.Itens.ToArray().ToList());
+                ListaAlarmes.AddRange(alarmes.Itens);
             }
 
             // Detailed records are added before summarised ones. Because only the first 15 entries

@@ -160,7 +160,7 @@ public class ModeloApresentacaoConfiguracaoSensorDeMuda : PresentationModelBase<
 
                 for (var index = 0; index < larguras.Length; index++)
                 {
-                    larguras[index] = LarguraDoTrabalho / (double)ModeloAplicacaoControladorSilviculturaSensorDeMuda.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Secoes.Count;
+                    larguras[index] = LarguraDoTrabalho / ModeloAplicacaoControladorSilviculturaSensorDeMuda.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Secoes.Count;
                 }
                 
                    // Unlike the offset branch below, this call can create the device record, and

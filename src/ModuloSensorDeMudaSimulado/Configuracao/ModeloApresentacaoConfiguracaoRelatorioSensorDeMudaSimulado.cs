@@ -208,7 +208,7 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioSensorDeMudaSimulado
             if (!retornoObterTodosAlarmes.TryGetValue(out var alarmes, out _))
                 return;
 
-            ListaAlarmes.AddRange(alarmes.Itens.ToArray().ToList());
+            ListaAlarmes.AddRange(alarmes.Itens);
         }
 
         // Cleared before refilling so repeated calls do not pile up duplicate entries.
