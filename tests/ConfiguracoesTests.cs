@@ -22,7 +22,7 @@ using IrrigacaoConfiguracao = Solribex.Maquina.Controladores.Silvicultura.Modelo
 
 namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicativos.Tests;
 
-/// <summary>Width and offset settings screens and the options screens (jobs 5 and 6).</summary>
+/// <summary>Width and offset settings screens and the options screens.</summary>
 public class ConfiguracoesTests
 {
     /// <summary>Each settings screen with the tool and the controller type its fields follow.</summary>

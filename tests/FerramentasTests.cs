@@ -30,7 +30,7 @@ using static Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.Fab
 
 namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicativos.Tests;
 
-/// <summary>Tool screens and their navigation screens (jobs 3 and 4).</summary>
+/// <summary>Tool screens and their navigation screens.</summary>
 public class FerramentasTests
 {
     private static readonly StatusControlador Trabalhando = new(true, new PositionGeographic(0, 0), new KilometrePerHour(4.2f), new ArcDegree(270));

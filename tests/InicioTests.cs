@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicativos.Tests;
 
-/// <summary>Start, start screen, options menu and the composition roots (jobs 1, 2 and 10).</summary>
+/// <summary>Start, start screen, options menu and the composition roots.</summary>
 public class InicioTests
 {
     [Fact]

@@ -28,7 +28,7 @@ using Xunit;
 
 namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicativos.Tests;
 
-/// <summary>Reports, map and operation screens (jobs 7, 8 and 9).</summary>
+/// <summary>Reports, map and operation screens.</summary>
 public class RelatoriosTests
 {
     /// <summary>Each tool's report, map and operation screens.</summary>

@@ -72,7 +72,7 @@ public class ModeloApresentacaoConfiguracaoOpcaoIrrigacaoBlocoDeValvulas : Prese
     {
         // Only a change of the whole Controlador refreshes these values; a null controller leaves
         // the last values in place.
-        if (e.PropertyName != "Controlador")
+        if (e.PropertyName != nameof(ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador))
             return;
         if (ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Controlador == null)
             return;

@@ -331,13 +331,13 @@ public partial class ModeloApresentacaoConfiguracaoRelatorioIrrigacaoBlocoDeValv
     }
 
     /// <summary>
-    /// Reacts only to the "Indicadores" property. Each time value counts as changed only when it
+    /// Reacts only to the Indicadores property. Each time value counts as changed only when it
     /// differs from the stored value by more than the tolerance of 1 passed to ApproximatelyEquals.
     /// Smaller drifts leave both the stored value and the total untouched.
     /// </summary>
     private void Indicadores_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
-        if (ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Indicadores == null || e.PropertyName != "Indicadores") return;
+        if (ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Indicadores == null || e.PropertyName != nameof(ModeloAplicacaoControladorSilviculturaIrrigacaoBlocoDeValvulas.Indicadores)) return;
 
         var atualizaCalculo = false;
 

@@ -263,7 +263,7 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
             // Only reacts to a change of the whole Indicadores property, not to other properties
             // of the model.
             if (ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Indicadores == null ||
-                e.PropertyName != "Indicadores")
+                e.PropertyName != nameof(ModeloAplicacaoControladorSilviculturaMarcadorDeCovas.Indicadores))
                 return;
 
             var atualizado = false;
