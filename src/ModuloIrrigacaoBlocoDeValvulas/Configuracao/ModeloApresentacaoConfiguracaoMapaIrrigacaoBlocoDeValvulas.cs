@@ -71,8 +71,8 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
         public void SetMonitorDispositivos(MonitorDispositivos monitorDispositivos)
         {
             MonitorDispositivos = monitorDispositivos;
-            MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlteradaOnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
-            MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged += OnDispositivosTrabalhandoPorAplicacao_ColecaoAlteradaOnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
+            MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged -= OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
+            MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged += OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada;
         }
         protected override Task OnRunStarting(Void input)
         {
@@ -88,7 +88,7 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
         /// Assigns legends to devices as they enter the collection. Only Add and Replace carry
         /// items that need them, and removals need no cleanup here.
         /// </summary>
-        private void OnDispositivosTrabalhandoPorAplicacao_ColecaoAlteradaOnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada(object? sender, NotifyCollectionChangedEventArgs e)
+        private void OnDispositivosTrabalhandoPorAplicacao_ColecaoAlterada(object? sender, NotifyCollectionChangedEventArgs e)
         {
             // Returns early when there are no new items, which covers Remove, Move and Reset
             // events that carry no NewItems.

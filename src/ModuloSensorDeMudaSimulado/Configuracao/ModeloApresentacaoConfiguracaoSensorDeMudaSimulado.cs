@@ -168,11 +168,11 @@ namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicat
                         largurasSecoesView[i] = LarguraDoTrabalho / ModeloAplicacaoControladorSilviculturaSensorDeMuda.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Secoes.Count;
                     }
 
-                    var resultadoAlteracaoLargurTrabalho = await RepositorioDispositivoControlandoSilvicultura.ObterOuInicializar(bus, ModeloAplicacaoControladorSilviculturaSensorDeMuda.Identidade.IdentidadeDispositivo, ModeloAplicacaoControladorSilviculturaSensorDeMuda.Identidade.IdentidadeDispositivo, (IdentidadeTipoControladorSilvicultura)ModeloAplicacaoControladorSilviculturaSensorDeMuda.IdentidadeTipoControlador.Valor, largurasSecoesView).NoSync();
+                    var resultadoAlteracaoLarguraTrabalho = await RepositorioDispositivoControlandoSilvicultura.ObterOuInicializar(bus, ModeloAplicacaoControladorSilviculturaSensorDeMuda.Identidade.IdentidadeDispositivo, ModeloAplicacaoControladorSilviculturaSensorDeMuda.Identidade.IdentidadeDispositivo, (IdentidadeTipoControladorSilvicultura)ModeloAplicacaoControladorSilviculturaSensorDeMuda.IdentidadeTipoControlador.Valor, largurasSecoesView).NoSync();
 
-                    if (!resultadoAlteracaoLargurTrabalho.TryGetValue(out var alterada2, out var errors2))
+                    if (!resultadoAlteracaoLarguraTrabalho.TryGetValue(out _, out var erroLargura))
                     {
-                        await messageDialog.ShowAsync(errors2.ToString(), "Erro Trocando Secoes Fechando Aplicacao", EventLevel.Critical).WithSync();
+                        await messageDialog.ShowAsync(erroLargura.ToString(), "Erro Trocando Secoes Fechando Aplicacao", EventLevel.Critical).WithSync();
                         await Finish(Void.Value).WithSync();
                         // Exit code 0 is used even on this failure path; Finish runs first so the
                         // screen closes before the process ends.
